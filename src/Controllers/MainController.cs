@@ -244,7 +244,7 @@ namespace ApiApp.Model.Controllers
                                     try
                                     {
                                         await Task.Delay(1000);
-                                        addToLog?.Invoke($"Повторный запрос №{counter}");
+                                        addToLog?.Invoke($"Повторный запрос №{ii + 1}");
                                         Console.WriteLine($"Повторный запрос №{ii + 1}");
                                         find = await FindMass(req);
                                     }
@@ -403,7 +403,7 @@ namespace ApiApp.Model.Controllers
                                 try
                                 {
                                     await Task.Delay(1000);
-                                    addToLog?.Invoke($"Повторный запрос №{counter}");
+                                    addToLog?.Invoke($"Повторный запрос №{ii + 1}");
                                     Console.WriteLine($"Повторный запрос №{ii + 1}");
                                     find = await FindMass(req);
                                 }
@@ -558,7 +558,7 @@ namespace ApiApp.Model.Controllers
                             try
                             {
                                 await Task.Delay(1000);
-                                addToLog?.Invoke($"Повторный запрос №{counter}");
+                                addToLog?.Invoke($"Повторный запрос №{ii + 1}");
                                 Console.WriteLine($"Повторный запрос №{ii + 1}");
                                 find = await FindMass(req);
                             }

@@ -1,0 +1,7 @@
+namespace ApiApp.Model.Implementation.Responses
+{
+    public class UserInfoResp
+    {
+        public int ApiQueryLimit { get; set; }
+    }
+}
