@@ -297,8 +297,8 @@ namespace ApiApp.Model.Controllers
                                         foreach (var resp in r1.Responses)
                                         {
                                             // Detail writes one row per item. A query with an
-                                            // empty item list produces no row.
-                                            foreach (var item in resp.Responses)
+                                            // empty or null item list produces no row.
+                                            foreach (var item in resp.Responses ?? new List<ResponseItem>())
                                             {
                                                 csv.WriteRecord(new ResponseItemTableRow(item, resp.Query, 100));
                                                 csv.NextRecord();
@@ -313,7 +313,7 @@ namespace ApiApp.Model.Controllers
                                 {
                                     foreach (var resp in r2.Responses)
                                     {
-                                        foreach (var s in resp.Responses)
+                                        foreach (var s in resp.Responses ?? new List<Source>())
                                         {
                                             csv.WriteRecord(new SourceTableRow(s, resp.Query));
                                             csv.NextRecord();
@@ -340,8 +340,8 @@ namespace ApiApp.Model.Controllers
                         catch (Exception ex)
                         {
                             // Any other failure in the batch, such as a malformed response, is
-                            // only written to the console; the page still counts as processed and
-                            // the loop moves on.
+                            // logged; the page still counts as processed and the loop moves on.
+                            addToLog?.Invoke(ex.Message);
                             Console.WriteLine(ex.Message);
                         }
 
@@ -453,7 +453,7 @@ namespace ApiApp.Model.Controllers
                                 {
                                     foreach (var resp in r1.Responses)
                                     {
-                                        foreach (var item in resp.Responses)
+                                        foreach (var item in resp.Responses ?? new List<ResponseItem>())
                                         {
                                             var respItemTable = new ResponseItemTableRow(item, resp.Query, 100);
                                             writerGood.WriteLine(JsonConvert.SerializeObject(respItemTable));
@@ -468,7 +468,7 @@ namespace ApiApp.Model.Controllers
                             {
                                 foreach (var resp in r2.Responses)
                                 {
-                                    foreach (var s in resp.Responses)
+                                    foreach (var s in resp.Responses ?? new List<Source>())
                                     {
                                         var sourceTable = new SourceTableRow(s, resp.Query);
                                         writerGood.WriteLine(JsonConvert.SerializeObject(sourceTable));
@@ -626,7 +626,7 @@ namespace ApiApp.Model.Controllers
                                 var responseItemTables = new List<ResponseItemTableRow>();
                                 foreach (var resp in r1.Responses)
                                 {
-                                    foreach (var item in resp.Responses)
+                                    foreach (var item in resp.Responses ?? new List<ResponseItem>())
                                     {
                                         if (item != null)
                                         {
@@ -645,7 +645,7 @@ namespace ApiApp.Model.Controllers
                             var sourceResults = new List<SourceTableRow>();
                             foreach (var resp in r2.Responses)
                             {
-                                foreach (var s in resp.Responses)
+                                foreach (var s in resp.Responses ?? new List<Source>())
                                 {
                                     if (s != null)
                                     {

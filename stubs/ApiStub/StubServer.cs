@@ -47,13 +47,13 @@ namespace ApiStub
                 {
                     return Results.Json(new FindSourceResp
                     {
-                        Responses = valid.Select(o => new FindSourceQueryResp { Query = o, Responses = Find(o).Sources ?? new List<Source>() }).ToList(),
+                        Responses = valid.Select(o => new FindSourceQueryResp { Query = o, Responses = Find(o).Sources }).ToList(),
                         NotValidRequests = notValid
                     });
                 }
                 return Results.Json(new FindResp
                 {
-                    Responses = valid.Select(o => new FindQueryResp { Query = o, Responses = Find(o).Records ?? new List<ResponseItem>() }).ToList(),
+                    Responses = valid.Select(o => new FindQueryResp { Query = o, Responses = Find(o).Records }).ToList(),
                     NotValidRequests = notValid
                 });
             });

@@ -79,7 +79,7 @@ namespace ApiApp.Model.Tests
         }
 
         [Fact]
-        public async Task SaveToCsv_WritesDetailRowsInWindows1251()
+        public async Task SaveToCsv_WritesRowsInWindows1251()
         {
             var findTask = await LoadTask(FindType.Detail, SaveFormat.Csv);
             await controller.SaveToCsv(findTask);
@@ -93,10 +93,15 @@ namespace ApiApp.Model.Tests
             Assert.EndsWith("когда компания занималась доста\",\"20.11.2021 09:30:00\"", lines[3]);
             Assert.StartsWith("\"7700000002\",\"АО Василёк\"", lines[4]);
             Assert.Equal(new[] { "77 00" }, File.ReadAllLines(findTask.PathNotValidRequests));
+
+            // 7700000009 is unknown to the service, which answers it with a null list.
+            var sources = await LoadTask(FindType.Sources, SaveFormat.Csv);
+            await controller.SaveToCsv(sources);
+            Assert.Equal(new[] { "77 00" }, File.ReadAllLines(sources.PathNotValidRequests));
         }
 
         [Fact]
-        public async Task SaveToXlsx_WritesSourcesSheet()
+        public async Task SaveToXlsx_WritesSheetOfTheFindType()
         {
             var findTask = await LoadTask(FindType.Sources, SaveFormat.Xlsx);
             await controller.SaveToXlsx(findTask);
@@ -112,6 +117,13 @@ namespace ApiApp.Model.Tests
                 Assert.Equal("dd.MM.yyyy HH:mm:ss", sheet.Cells[4, 4].Style.Numberformat.Format);
             }
             Assert.Equal(new[] { "77 00" }, File.ReadAllLines(findTask.PathNotValidRequests));
+
+            var detail = await LoadTask(FindType.Detail, SaveFormat.Xlsx);
+            await controller.SaveToXlsx(detail);
+            using (var package = new ExcelPackage(new FileInfo(detail.PathResponses)))
+            {
+                Assert.Equal(4, package.Workbook.Worksheets["Detail"].Dimension.End.Row);
+            }
         }
 
         [Fact]
