@@ -334,8 +334,6 @@ namespace ApiApp.Model.Controllers
                                     }
                                 }
                             }
-
-                            find = null;
                         }
                         catch (Exception ex)
                         {
@@ -487,8 +485,6 @@ namespace ApiApp.Model.Controllers
                                 }
                             }
                         }
-
-                        find = null;
                     }
                     catch (Exception ex)
                     {
@@ -667,7 +663,6 @@ namespace ApiApp.Model.Controllers
                             }
                         }
                     }
-                    find = null;
                 }
                 catch (Exception ex)
                 {
