@@ -25,7 +25,7 @@ namespace ApiApp.Model.Controllers
         {
             // Without this provider, Encoding.GetEncoding("windows-1251") in SaveToCsv throws on
             // .NET 8, because code pages other than the Unicode ones are not built in.
-            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
             //для http запроса
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
@@ -60,7 +60,7 @@ namespace ApiApp.Model.Controllers
         {
             if (req.Requests.Count > Globals.MaxQueryCountInOneQuery)
             {
-                throw new Exception(ApiApp.Model.ErrorConstants.CountIdentNotValidRu);
+                throw new Exception(ErrorConstants.CountIdentNotValidRu);
             }
 
             var message = new HttpRequestMessage()
