@@ -322,7 +322,7 @@ namespace ApiApp.Model.Controllers
                                 }
                             }
 
-                            if (find?.NotValidRequests?.Count > 0)
+                            if (find.NotValidRequests?.Count > 0)
                             {
                                 // The file is opened in append mode for each batch, so rejected
                                 // identifiers from all batches, and from earlier runs, build up.
@@ -475,7 +475,7 @@ namespace ApiApp.Model.Controllers
                             }
                         }
 
-                        if (find?.NotValidRequests?.Count > 0)
+                        if (find.NotValidRequests?.Count > 0)
                         {
                             using (var writerBad = new StreamWriter(findTask.PathNotValidRequests, append: true))
                             {
@@ -612,7 +612,7 @@ namespace ApiApp.Model.Controllers
                                     // null gets no row here.
                                     if (resp.Responses != null)
                                     {
-                                        responseItemTables.Add(new ResponseItemTableRow(resp.Responses?.FirstOrDefault(), resp.Query, 100));
+                                        responseItemTables.Add(new ResponseItemTableRow(resp.Responses.FirstOrDefault(), resp.Query, 100));
                                     }
                                 }
                                 await Extensions.ExcelFileAppendData(responseItemTables, findTask.PathResponses, findTask.FindType.ToString());
@@ -653,7 +653,7 @@ namespace ApiApp.Model.Controllers
                         }
                     }
 
-                    if (find?.NotValidRequests?.Count > 0)
+                    if (find.NotValidRequests?.Count > 0)
                     {
                         using (var writerBad = new StreamWriter(findTask.PathNotValidRequests, append: true))
                         {
