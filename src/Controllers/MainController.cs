@@ -277,13 +277,13 @@ namespace ApiApp.Model.Controllers
                                 continue;
                             }
 
-                            if (find is FindResp r1)
+                            if (find is FindResp findResp)
                             {
-                                if (r1.Responses?.Count > 0)
+                                if (findResp.Responses?.Count > 0)
                                 {
                                     if (findTask.FindType == FindType.Summary)
                                     {
-                                        foreach (var resp in r1.Responses)
+                                        foreach (var resp in findResp.Responses)
                                         {
                                             // Summary keeps only the first item per query. A query
                                             // with no items, or with a null list, still gets a row
@@ -294,7 +294,7 @@ namespace ApiApp.Model.Controllers
                                     }
                                     else if (findTask.FindType == FindType.Detail)
                                     {
-                                        foreach (var resp in r1.Responses)
+                                        foreach (var resp in findResp.Responses)
                                         {
                                             // Detail writes one row per item. A query with an
                                             // empty or null item list produces no row.
@@ -307,11 +307,11 @@ namespace ApiApp.Model.Controllers
                                     }
                                 }
                             }
-                            else if (find is FindSourceResp r2)
+                            else if (find is FindSourceResp findSourceResp)
                             {
-                                if (r2.Responses?.Count > 0)
+                                if (findSourceResp.Responses?.Count > 0)
                                 {
-                                    foreach (var resp in r2.Responses)
+                                    foreach (var resp in findSourceResp.Responses)
                                     {
                                         foreach (var s in resp.Responses ?? new List<Source>())
                                         {
@@ -433,13 +433,13 @@ namespace ApiApp.Model.Controllers
                             continue;
                         }
 
-                        if (find is FindResp r1)
+                        if (find is FindResp findResp)
                         {
-                            if (r1.Responses?.Count > 0)
+                            if (findResp.Responses?.Count > 0)
                             {
                                 if (findTask.FindType == FindType.Summary)
                                 {
-                                    foreach (var resp in r1.Responses)
+                                    foreach (var resp in findResp.Responses)
                                     {
                                         // A query with no items still produces a line built from a
                                         // null item.
@@ -449,7 +449,7 @@ namespace ApiApp.Model.Controllers
                                 }
                                 else if (findTask.FindType == FindType.Detail)
                                 {
-                                    foreach (var resp in r1.Responses)
+                                    foreach (var resp in findResp.Responses)
                                     {
                                         foreach (var item in resp.Responses ?? new List<ResponseItem>())
                                         {
@@ -460,11 +460,11 @@ namespace ApiApp.Model.Controllers
                                 }
                             }
                         }
-                        else if (find is FindSourceResp r2)
+                        else if (find is FindSourceResp findSourceResp)
                         {
-                            if (r2.Responses?.Count > 0)
+                            if (findSourceResp.Responses?.Count > 0)
                             {
-                                foreach (var resp in r2.Responses)
+                                foreach (var resp in findSourceResp.Responses)
                                 {
                                     foreach (var s in resp.Responses ?? new List<Source>())
                                     {
@@ -599,14 +599,14 @@ namespace ApiApp.Model.Controllers
                         continue;
                     }
 
-                    if (find is FindResp r1)
+                    if (find is FindResp findResp)
                     {
-                        if (r1.Responses?.Count > 0)
+                        if (findResp.Responses?.Count > 0)
                         {
                             if (findTask.FindType == FindType.Summary)
                             {
                                 var responseItemTables = new List<ResponseItemTableRow>();
-                                foreach (var resp in r1.Responses)
+                                foreach (var resp in findResp.Responses)
                                 {
                                     // Unlike the CSV and JSON paths, a query whose item list is
                                     // null gets no row here.
@@ -620,7 +620,7 @@ namespace ApiApp.Model.Controllers
                             else if (findTask.FindType == FindType.Detail)
                             {
                                 var responseItemTables = new List<ResponseItemTableRow>();
-                                foreach (var resp in r1.Responses)
+                                foreach (var resp in findResp.Responses)
                                 {
                                     foreach (var item in resp.Responses ?? new List<ResponseItem>())
                                     {
@@ -634,12 +634,12 @@ namespace ApiApp.Model.Controllers
                             }
                         }
                     }
-                    else if (find is FindSourceResp r2)
+                    else if (find is FindSourceResp findSourceResp)
                     {
-                        if (r2.Responses?.Count > 0)
+                        if (findSourceResp.Responses?.Count > 0)
                         {
                             var sourceResults = new List<SourceTableRow>();
-                            foreach (var resp in r2.Responses)
+                            foreach (var resp in findSourceResp.Responses)
                             {
                                 foreach (var s in resp.Responses ?? new List<Source>())
                                 {
